@@ -1,4 +1,3 @@
-using Dalrazo.Core.Bd;
 using Dalrazo.Integraciones.Servicios;
 using System;
 using System.Text.Json.Serialization;

@@ -11,7 +11,7 @@ namespace Dalrazo.Integraciones.Servicios
 	/// <summary>
 	/// La definición de un integrador de eventos
 	/// </summary>
-	public interface IIntegrador
+	public partial interface IIntegrador
 	{
 		/// <summary>
 		/// Define una integración a tratar.
@@ -150,12 +150,5 @@ namespace Dalrazo.Integraciones.Servicios
 			/// </summary>
 			public string? Observaciones { get; private set; }
 		}
-
-		/// <summary>
-		/// Integra las integraciones
-		/// </summary>
-		/// <param name="p_evento">Evento que se quiere integrar</param>
-		/// <returns>Lista con los integraciones tratadas</returns>
-		public Task<Resultado[]> IntegraAsync(string p_evento);
 	}
 }

@@ -15,7 +15,7 @@ namespace Dalrazo.Integraciones.Servicios
     /// accesible que es (o debería) ser implementar un <see cref="IIntegradorDeEntidad"/> respecto a lo que
     /// supondría rehacer el servicio <see cref="IIntegrador"/>.
     /// </summary>
-    public interface IIntegradorDeEntidad
+    public partial interface IIntegradorDeEntidad
     {
         /// <summary>
         /// Realiza la integración de un evento sobre una entidad e información en JSON de la entidad modificada

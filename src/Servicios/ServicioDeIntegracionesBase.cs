@@ -3,9 +3,9 @@ using System.Threading.Tasks;
 
 using Microsoft.Extensions.DependencyInjection;
 
-using Dalrazo.Bd.Excepciones;
 using Dalrazo.Bd.Servicios;
 using Dalrazo.Bd.Utilidades;
+using Dalrazo.Integraciones.Repositorios.Contextos.Configuraciones;
 
 namespace Dalrazo.Integraciones.Servicios
 {
@@ -21,6 +21,11 @@ namespace Dalrazo.Integraciones.Servicios
         /// </summary>
         /// <param name="p_servicios">El inyector de servicios.</param>
         public ServicioDeIntegracionesBase( IServiceProvider p_servicios ) : base(p_servicios) {}
+
+        /// <summary>
+        /// Las alertas que se esperan son las de la tabla de cambios de integraciones.
+        /// </summary>
+        protected override string Alerta => ConfiguracionDeIntegracion.NombreDeTablaDeCambios;
         
         /// <summary>
         /// Método llamado al recibir una alerta de modificación sobre la tabla de cambios de integraciones.
