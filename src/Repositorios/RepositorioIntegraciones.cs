@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 
 using Microsoft.EntityFrameworkCore;
 
+using Dalrazo.Inyecciones.Atributos;
 using Dalrazo.Integraciones.Repositorios.Contextos;
 using Dalrazo.Integraciones.Repositorios.Contextos.Modelos;
 
@@ -12,6 +13,7 @@ namespace Dalrazo.Integraciones.Repositorios
     /// <summary>
     /// Repositorio de integraciones basado en EF que opera contra la tabla de integraciones (CAMBIOS_INTEG).
     /// </summary>
+    [Servicio( typeof(IRepositorioIntegraciones) )]
     public class RepositorioIntegraciones : IRepositorioIntegraciones
     {
         private readonly Contexto contexto;

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Dalrazo.Bd.Servicios;
+using Dalrazo.Inyecciones.Atributos;
 using Dalrazo.Integraciones.Atributos;
 using Dalrazo.Integraciones.Excepciones;
 using Dalrazo.Integraciones.Modelos;
@@ -17,6 +18,7 @@ namespace Dalrazo.Integraciones.Servicios
     /// <summary>
     /// Servicio que se encarga de realizar las integraciones entre las entidades SIBIs y SuMe.
     /// </summary>
+    [Servicio( typeof(IIntegrador) )]
     public class Integrador : IIntegrador
     {
         /// <summary>
