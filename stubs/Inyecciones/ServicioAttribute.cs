@@ -8,20 +8,19 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Dalrazo.Inyecciones.Atributos
 {
     /// <summary>
-    /// Marca una clase como implementación del servicio dado, con el ámbito dado.
+    /// Marca una clase como implementación del servicio dado, con el ámbito dado. Nada de este proyecto da tipos
+    /// genéricos, así que no se usan.
     /// </summary>
     [AttributeUsage( AttributeTargets.Class, AllowMultiple = true )]
     public class ServicioAttribute : Attribute
     {
         public Type            Tipo            { get; private set; }
         public ServiceLifetime Ambito          { get; private set; }
-        public Type[]          TiposGenericos  { get; private set; }
 
         public ServicioAttribute( Type p_tipo, ServiceLifetime p_ambito = ServiceLifetime.Scoped, params Type[] p_tiposGenericos )
         {
-            Tipo           = p_tipo;
-            Ambito         = p_ambito;
-            TiposGenericos = p_tiposGenericos;
+            Tipo   = p_tipo;
+            Ambito = p_ambito;
         }
     }
 }
@@ -43,10 +42,7 @@ namespace Dalrazo.Inyecciones
         {
             foreach(var v_clase in p_ensamblados.SelectMany(e => e.GetTypes()).Where(t => t.IsClass && !t.IsAbstract))
                 foreach(var v_atributo in v_clase.GetCustomAttributes<ServicioAttribute>(inherit: false).DistinctBy(a => a.Tipo))
-                {
-                    var v_tipo = v_atributo.TiposGenericos.Length > 0 ? v_atributo.Tipo.MakeGenericType(v_atributo.TiposGenericos) : v_atributo.Tipo;
-                    p_servicios.Add( new ServiceDescriptor(v_tipo, v_clase, v_atributo.Ambito) );
-                }
+                    p_servicios.Add( new ServiceDescriptor(v_atributo.Tipo, v_clase, v_atributo.Ambito) );
 
             return p_servicios;
         }
