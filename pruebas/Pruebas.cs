@@ -188,7 +188,11 @@ public class Pruebas : IDisposable
             await v_guarda(1, "PR_REPO", v_fecha, $"estado {v_estado}");
             Assert.Equal( (v_estado, v_fecha, $"estado {v_estado}"), (await LeeAsync("PR_REPO"))[1] );
         }
-        await Assert.ThrowsAnyAsync<Exception>( () => v_repositorio.GuardaEstadoTratadoAsync(2, "PR_REPO", v_fecha, "") );
+        var v_error = await Assert.ThrowsAnyAsync<Exception>( () => v_repositorio.GuardaEstadoTratadoAsync(2, "PR_REPO", v_fecha, "") );
+        Assert.EndsWith( "integración no encontrada", v_error.Message );
+        // El fallo no deja nada pendiente en el contexto para los guardados siguientes
+        await v_repositorio.GuardaEstadoTratadoAsync(1, "PR_REPO", v_fecha, "otra vez");
+        Assert.Equal( ("T", v_fecha, "otra vez"), (await LeeAsync("PR_REPO"))[1] );
     }
 
     // LAS REGLAS

@@ -66,7 +66,7 @@ namespace Dalrazo.Integraciones.Repositorios
         )
         {
             // Attach never returns null, so the check below never fires; a missing row shows up
-            // only as zero affected rows after saving.
+            // only as zero rows saved below.
             var v_entidad = contexto.Attach(new Integracion { N_Sec = p_n_sec, Evento = p_evento });
             //Verificamos que la entidad exista
             if(v_entidad?.Entity == null)
@@ -80,12 +80,25 @@ namespace Dalrazo.Integraciones.Repositorios
 
             v_entidad.Entity.Observaciones        = p_observaciones;
             v_entidad.Property(x => x.Observaciones).IsModified = true;
-            // Zero rows saved means no record with that N_Sec and Evento exists.
-            if(await contexto.SaveChangesAsync() == 0)
+            // Zero rows saved means no record with that N_Sec and Evento exists; EF reports it as a
+            // concurrency exception.
+            int v_guardados;
+            try
+            {
+                v_guardados = await contexto.SaveChangesAsync();
+            }
+            catch(DbUpdateConcurrencyException)
+            {
+                v_guardados = 0;
+            }
+            finally
+            {
+                // Detaching, saved or not, lets the same context attach another stub with the same key
+                // later without a tracking conflict, and keeps a failed stub out of later saves.
+                v_entidad.State = EntityState.Detached;
+            }
+            if(v_guardados == 0)
                 throw new Exception($"No se ha podido guardar el estado de la integracion {p_n_sec} de {p_evento}: integración no encontrada");
-            // Detaching lets the same context attach another stub with the same key later without
-            // a tracking conflict.
-            v_entidad.State = EntityState.Detached;
             
         }
     }
