@@ -50,16 +50,16 @@ namespace Dalrazo.Integraciones.Servicios
             // attribute for Alta | Baja registers two entries, one for (entidad, Alta) and one for
             // (entidad, Baja).
             foreach(var v_integrador in p_integradoresDisponibles)
-                foreach(var (v_entidad, v_proceso) in v_integrador.GetType().GetCustomAttributes<IntegradorAttribute>(inherit: false))
-                    foreach(var v_proceso2 in Enum.GetValues(typeof(Proceso)).Cast<Proceso>())
-                        if( (v_proceso2 & v_proceso) == v_proceso2 )
+                foreach(var (v_entidad, v_procesos) in v_integrador.GetType().GetCustomAttributes<IntegradorAttribute>(inherit: false))
+                    foreach(var v_proceso in Enum.GetValues<Proceso>())
+                        if( (v_proceso & v_procesos) == v_proceso )
                         {
                             // Two handlers claiming the same entity and flag stop construction, so
                             // the routing never depends on registration order.
-                            if( integradores.ContainsKey( (v_entidad, v_proceso2) ) )
-                                throw new Exception($"Ya existe un integrador para la entidad \"{v_entidad}\" y el proceso \"{v_proceso2}\".");
+                            if( integradores.ContainsKey( (v_entidad, v_proceso) ) )
+                                throw new Exception($"Ya existe un integrador para la entidad \"{v_entidad}\" y el proceso \"{v_proceso}\".");
 
-                            integradores.Add( (v_entidad, v_proceso2), v_integrador );
+                            integradores.Add( (v_entidad, v_proceso), v_integrador );
                         }
         }
         
@@ -94,7 +94,7 @@ namespace Dalrazo.Integraciones.Servicios
                 await foreach( var v_integracionTratada in TratarIntegracionesPendientesAsync(v_integraciones) )
                 {
                     v_resultado.Add(v_integracionTratada);
-                    // Results with a null Estado match neither case and are returned without being
+                    // Results with Estado Pendiente match neither case and are returned without being
                     // saved.
                     switch(v_integracionTratada.Estado)
                     {
@@ -166,9 +166,8 @@ namespace Dalrazo.Integraciones.Servicios
                 // rather than its end.
                 var v_fecha        = DateTime.Now;
                 string v_resultado = null;
-                var v_proceso2     = default(Proceso);
+                var v_proceso      = default(Proceso);
                 IIntegradorDeEntidad? v_integrador = null;
-                string v_entidad2  = v_integracion.Entidad;
 
                 var v_error        = false;
 
@@ -186,7 +185,7 @@ namespace Dalrazo.Integraciones.Servicios
                     {
                         // Any parse failure becomes an Error result for this record alone; the
                         // rest of the batch carries on.
-                        v_proceso2 = Enumeradores.MapeaEnum<Proceso>(v_integracion.Proceso);
+                        v_proceso = Enumeradores.MapeaEnum<Proceso>(v_integracion.Proceso);
                     }
                     catch(Exception)
                     {
@@ -198,21 +197,21 @@ namespace Dalrazo.Integraciones.Servicios
                     // Reached only with a valid Proceso; an unknown entity or process becomes an
                     // Error result instead of an exception.
                     if( !v_error )
-                        if( !integradores.TryGetValue( (v_entidad2, v_proceso2), out v_integrador ) )
-                            MarcaComoError( $"Sin integrador para la entidad \"{v_entidad2}\" y el proceso \"{v_integracion.Proceso}\"." );
+                        if( !integradores.TryGetValue( (v_integracion.Entidad, v_proceso), out v_integrador ) )
+                            MarcaComoError( $"Sin integrador para la entidad \"{v_integracion.Entidad}\" y el proceso \"{v_integracion.Proceso}\"." );
                     
                     if( !v_error )
                         try
                         {
                             // A null string returned by the handler still counts as Tratado, with
                             // empty observations.
-                            v_resultado = await v_integrador?.IntegraAsync
+                            v_resultado = await v_integrador.IntegraAsync
                             (
                                 v_integracion.N_sec,
-                                v_entidad2,
-                                v_proceso2,
+                                v_integracion.Entidad,
+                                v_proceso,
                                 v_integracion.Datos
-                            )!;
+                            );
                         }
                         catch(IntegracionException  e) { e.Trazar(); MarcaComoError(e.Message); }
                 }
