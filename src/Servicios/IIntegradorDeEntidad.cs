@@ -5,6 +5,7 @@ using Dalrazo.Integraciones.Modelos;
 namespace Dalrazo.Integraciones.Servicios
 {
     /// <summary>
+    /// Integra un evento para una entidad completa.
     /// Servicio que, a partir de los datos de una integración dada y los tipos de datos que caractericen dicha
     /// integración, es capaz de realizar dicha integración. Implementaciones de este servicio podrían ser
     /// <c>IntegradorDeTarifa</c>, <c>IntegradorTarifaEnGreet</c> o <c>IntegradorDeProducto</c>.
@@ -15,7 +16,7 @@ namespace Dalrazo.Integraciones.Servicios
     /// accesible que es (o debería) ser implementar un <see cref="IIntegradorDeEntidad"/> respecto a lo que
     /// supondría rehacer el servicio <see cref="IIntegrador"/>.
     /// </summary>
-    public partial interface IIntegradorDeEntidad
+    public interface IIntegradorDeEntidad
     {
         /// <summary>
         /// Realiza la integración de un evento sobre una entidad e información en JSON de la entidad modificada
